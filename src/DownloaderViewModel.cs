@@ -1,4 +1,3 @@
-using ControlzEx;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using YourTube.Downloader;
 using YourTube.Helpers;
-using YourTube.Services;
 using YouTubeExplode;
 using YouTubeExplode.Models;
 using YouTubeExplode.Models.MediaStreams;
