@@ -22,8 +22,7 @@ namespace YouTubeExplode
 
         public Task<Playlist> GetPlaylistAsync(string playlistId)
         {
-            return Task.Run(() => new Playlist(File.ReadAllLines(Path.Combine(Store, playlistId + ".txt"))
-                .Where(line => line.Trim() != "").Select(line => ReadVideo(line.Trim())).ToList()));
+            return Task.Run(() => new Playlist(File.ReadAllLines(Path.Combine(Store, playlistId + ".txt")).Select(ReadVideo).ToList()));
         }
 
         public Task<MediaStreamInfoSet> GetVideoMediaStreamInfosAsync(string videoId)
