@@ -160,18 +160,19 @@ namespace YourTube.Downloader
                     await Client.DownloadMediaStreamAsync(stream, outputStream, progressHandler, Source.Token).ConfigureAwait(false);
                 }
 
+                if (Properties.Settings.Default.Overwrite) File.Delete(AudioFilePath);
                 File.Move(AudioFilePath+".part", AudioFilePath);
             }
             catch (TaskCanceledException)
             {
                 // Only cancellation removes the partial file; other errors show a message, leave
-                // the ".part" file, and return normally, so callers cannot tell success from
-                // failure.
+                // the ".part" file, and reach the caller.
                 File.Delete(AudioFilePath+".part");
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, " Audio Download Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
@@ -191,6 +192,7 @@ namespace YourTube.Downloader
                     await Client.DownloadMediaStreamAsync(stream, outputStream, progressHandler, Source.Token).ConfigureAwait(false);
                 }
 
+                if (Properties.Settings.Default.Overwrite) File.Delete(VideoFilePath);
                 File.Move(VideoFilePath+".part", VideoFilePath);
             }
             catch (TaskCanceledException)
@@ -200,6 +202,7 @@ namespace YourTube.Downloader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, " Video Download Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
@@ -210,9 +213,7 @@ namespace YourTube.Downloader
                 await Task.Run(() =>
                 {
                     var input = AudioFilePath;
-                    // String.Replace swaps every occurrence of the extension, not only the last,
-                    // so "a.mp4.mp4" or a folder containing ".mp4" is changed too.
-                    var output = input.Replace(Path.GetExtension(input), "." + Properties.Settings.Default.AudioOutputExtension);
+                    var output = Path.ChangeExtension(input, "." + Properties.Settings.Default.AudioOutputExtension);
                     if (File.Exists(output) && !Properties.Settings.Default.Overwrite) output = output.IncrementFileName();
                     TimeSpan? duration = null;
 
@@ -233,16 +234,16 @@ namespace YourTube.Downloader
                         {
                             // FFmpeg prints "Duration: hh:mm:ss.ff"; 10 skips the label and 11
                             // characters take "00:03:25.40".
-                            duration = TimeSpan.Parse(e.Data.Substring(e.Data.IndexOf("Duration: ") + 10, 11).Trim());
+                            if (TimeSpan.TryParse(e.Data.Substring(e.Data.IndexOf("Duration: ") + 10, 11).Trim(), out var parsed)) duration = parsed;
                         }
 
                         if (e.Data.Contains("time=") && duration.HasValue)
                         {
                             // Progress is time over duration, e.g. time=00:01:42.70 over
                             // 00:03:25.40 reports about 0.5. Lines with "time=" seen before the
-                            // duration line are ignored.
-                            var time = TimeSpan.Parse(e.Data.Substring(e.Data.IndexOf("time=") + 5, 10).Trim());
-                            progressHandler.Report(time.TotalMilliseconds / duration?.TotalMilliseconds);
+                            // duration line, or with a time or duration of N/A, are ignored.
+                            if (TimeSpan.TryParse(e.Data.Substring(e.Data.IndexOf("time=") + 5, 10).Trim(), out var time))
+                                progressHandler.Report(time.TotalMilliseconds / duration?.TotalMilliseconds);
                         }
                     };
 
@@ -254,6 +255,7 @@ namespace YourTube.Downloader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Conversion Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
@@ -264,14 +266,14 @@ namespace YourTube.Downloader
                 await Task.Run(() =>
                 {
                     var audioInput = AudioFilePath;
-                    // Same extension swap as ConvertAudioAsync, with its same risk of changing
-                    // more than the last extension.
-                    var output = VideoFilePath.Replace(Path.GetExtension(VideoFilePath), "." + Properties.Settings.Default.VideoOutputExtension);
+                    // Same extension swap as ConvertAudioAsync.
+                    var output = Path.ChangeExtension(VideoFilePath, "." + Properties.Settings.Default.VideoOutputExtension);
 
                     var videoInput = GenerateTempVideoFilePath();
                     // The video is moved to a random temporary name so the output can reuse its
                     // path when the output extension matches the downloaded one.
                     File.Move(VideoFilePath, videoInput);
+                    if (File.Exists(output) && !Properties.Settings.Default.Overwrite) output = output.IncrementFileName();
 
                     TimeSpan? duration = null;
 
@@ -288,13 +290,13 @@ namespace YourTube.Downloader
                     {
                         if (e.Data.Contains("Duration: "))
                         {
-                            duration = TimeSpan.Parse(e.Data.Substring(e.Data.IndexOf("Duration: ") + 10, 11).Trim());
+                            if (TimeSpan.TryParse(e.Data.Substring(e.Data.IndexOf("Duration: ") + 10, 11).Trim(), out var parsed)) duration = parsed;
                         }
 
                         if (e.Data.Contains("time=") && duration.HasValue)
                         {
-                            var time = TimeSpan.Parse(e.Data.Substring(e.Data.IndexOf("time=") + 5, 10).Trim());
-                            progressHandler.Report(time.TotalMilliseconds / duration?.TotalMilliseconds);
+                            if (TimeSpan.TryParse(e.Data.Substring(e.Data.IndexOf("time=") + 5, 10).Trim(), out var time))
+                                progressHandler.Report(time.TotalMilliseconds / duration?.TotalMilliseconds);
                         }
                     };
 
@@ -306,6 +308,7 @@ namespace YourTube.Downloader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Muxe Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
     }

@@ -100,10 +100,8 @@ namespace YourTube.Downloader
             {
                 _downloadVideo = value;
                 RaisePropertyChanged("DownloadVideo");
-                // These names are not among the visibility properties defined here, so the editors
-                // refresh through RaiseVisibilityChanges on state changes.
-                RaisePropertyChanged("AudioTagEditVisibility");
-                RaisePropertyChanged("VideoInfoVisibility");
+                RaisePropertyChanged("AudioEditVisibility");
+                RaisePropertyChanged("VideoEditVisibility");
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using EmergenceGuardian.FFmpeg;
@@ -27,6 +28,20 @@ namespace YourTube.Tests
             Assert.Equal("~3 MiB", item.SecondaryStatusText);
             Assert.Equal("Band", item.ArtistTag);
             Assert.Equal("Song - Live", item.TitleTag);
+        }
+
+        [Fact]
+        public async Task TogglingVideoOnAReadyItemRefreshesTheEditorPanels()
+        {
+            var item = new DownloaderViewModel("aaaaaaaaaaa", false);
+            await Store.Until(() => item.TitleTag != null);
+            var raised = new List<string>();
+            item.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            item.DownloadVideo = true;
+
+            Assert.Contains("AudioEditVisibility", raised);
+            Assert.Contains("VideoEditVisibility", raised);
         }
 
         [Fact]

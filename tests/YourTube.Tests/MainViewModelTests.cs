@@ -68,6 +68,8 @@ namespace YourTube.Tests
         public async Task PlaylistThatCannotLoadCancelsTheItem()
         {
             var item = Add("https://www.youtube.com/watch?v=aaaaaaaaaaa&list=PLmissing");
+            // Loaded first, so that the item's own load can't end after the failure.
+            await Store.Until(() => item.TitleTag != null);
 
             item.PlaylistCommand.Execute(null);
             await Store.Until(() => item.CurrentState == WorkState.Cancelled);
