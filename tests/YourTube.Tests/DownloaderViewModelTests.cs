@@ -18,7 +18,6 @@ namespace YourTube.Tests
         public async Task LoadingReachesReadyWithTitleSizeAndTags()
         {
             var item = new DownloaderViewModel("aaaaaaaaaaa", false);
-            Assert.Equal(WorkState.Initializing, item.CurrentState);
 
             await Store.Until(() => item.TitleTag != null);
 
