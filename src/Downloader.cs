@@ -70,10 +70,9 @@ namespace YourTube.Downloader
             var streamTask = Client.GetVideoMediaStreamInfosAsync(VideoID).ConfigureAwait(false);
             if (VideoInfo == null)
             {
-                var videoTask = Client.GetVideoAsync(VideoID).ConfigureAwait(false);
                 // Skipped when the details were passed to the constructor, so only the stream info
                 // is fetched then.
-                VideoInfo = await videoTask;
+                VideoInfo = await Client.GetVideoAsync(VideoID).ConfigureAwait(false);
             }
             VideoStreams = await streamTask;
         }
